@@ -214,12 +214,6 @@ namespace SqlServerStandIn
 
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
-                        if (reader.FieldCount == 0)
-                        {
-                            WriteDone(writer, 0x0010, reader.RecordsAffected);
-                            return reply.ToArray();
-                        }
-
                         writer.Write((byte)0x81);
                         writer.Write((ushort)reader.FieldCount);
                         for (int i = 0; i < reader.FieldCount; i++)
