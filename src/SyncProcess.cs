@@ -22,7 +22,8 @@ namespace MelvaVik
         }
 
         private Dictionary <Process, Thread> runningProcesses = null;
-        private bool keepProcessExportKml = false;
+        // The export thread that keeps looping; any other export thread ends at its next check.
+        private Thread keepProcessExportKml = null;
         private int timeoutExport = 1000;
 
         /// <summary>
@@ -52,10 +53,10 @@ namespace MelvaVik
                 switch (process) 
                 {
                     case Process.ExportKML:
-                        keepProcessExportKml = true ;
                         // Seconds to milliseconds, for example 20 becomes 20000 for Thread.Sleep.
                         timeoutExport = timeout *1000;
                         Thread exportKMl = new Thread(ExportKML);
+                        keepProcessExportKml = exportKMl ;
                         exportKMl.Start();
                         runningProcesses.Add(Process.ExportKML, exportKMl);
                         
@@ -79,11 +80,12 @@ namespace MelvaVik
                     case Process.ExportKML:
                         // Clearing the flag lets the loop exit after its current run and sleep;
                         // Join gives it up to 5 seconds.
-                        keepProcessExportKml = false ;
+                        keepProcessExportKml = null ;
                         runningProcesses[Process.ExportKML].Join(5000);
                         ret = true;
                         // The entry is removed even if Join timed out, so a later start can create
-                        // a new thread while the old one is still finishing.
+                        // a new thread while the old one is still finishing; the old one then ends,
+                        // as the flag names only the new one.
                         runningProcesses.Remove(Process.ExportKML);
                         break;
                 }
@@ -97,14 +99,14 @@ namespace MelvaVik
 
         /// <summary>
         /// Loop body for the export thread: one export, one status event, then a sleep, repeated
-        /// until the flag is cleared.
+        /// while the flag names this thread.
         /// </summary>
         private void ExportKML()
         {
             string errorMessage;
             ExportKML exportkml = new ExportKML();
             
-            while (keepProcessExportKml)
+            while (keepProcessExportKml == Thread.CurrentThread)
             {
                 exportkml.run(Settings.Default.SOURCE_FILE, out errorMessage);
 

@@ -89,8 +89,15 @@ namespace MelvaVik.Tests
             Assert.True(syncprocess.stop(SyncProcess.Process.ExportKML));
             Assert.False(syncprocess.stop(SyncProcess.Process.ExportKML));
 
-            Assert.True(syncprocess.start(SyncProcess.Process.ExportKML, 5));
+            // Stopped while it sleeps longer than stop's wait, then started again: only the new
+            // thread runs, so nothing is reported before its own sleep ends.
+            Assert.True(syncprocess.start(SyncProcess.Process.ExportKML, 10));
             NextMessage();
+            Assert.True(syncprocess.stop(SyncProcess.Process.ExportKML));
+            Assert.True(syncprocess.start(SyncProcess.Process.ExportKML, 10));
+            NextMessage();
+            string message;
+            Assert.False(messages.TryTake(out message, 8000), "another run reported " + message);
             Assert.True(syncprocess.stop(SyncProcess.Process.ExportKML));
         }
 
