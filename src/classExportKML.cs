@@ -101,6 +101,9 @@ namespace MelvaVik
         public void run(string sourcefile, out string  errorMessage)
         { 
             errorMessage = string.Empty;
+            // Declared outside the try so that the finally can close them.
+            SqlConnection conn = null;
+            SqlDataReader reader = null;
             
             try
             {
@@ -108,7 +111,7 @@ namespace MelvaVik
 
                  string strConn = "Server={0};Database={1};uid={2};pwd={3};";
 
-                 SqlConnection conn = new SqlConnection(string.Format(strConn,
+                 conn = new SqlConnection(string.Format(strConn,
                                         ConfigurationManager.AppSettings["service"],
                                         ConfigurationManager.AppSettings["db"],
                                         ConfigurationManager.AppSettings["user"],
@@ -130,7 +133,7 @@ namespace MelvaVik
                                        "order by B.unitid";
 
                 SqlCommand cmd = new SqlCommand(query, conn);
-                SqlDataReader reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader();
 
                 List <Rota > rota = new List<Rota>();
 
@@ -281,6 +284,22 @@ namespace MelvaVik
             {
                 errorMessage = ex.Message;
 
+            }
+            finally
+            {
+                // Closed here as well so that a failed read releases them; a close after the
+                // close above does nothing, and any error from it is ignored, as run never throws.
+                try
+                {
+                    if (reader != null)
+                        reader.Close();
+                    if (conn != null)
+                        conn.Close();
+                }
+                catch (Exception)
+                {
+
+                }
             }
         }
 
