@@ -329,10 +329,11 @@ namespace MelvaVik
 
             // Stream to which the file to be upload is written
             FileStream fs = fileInf.OpenRead();
+            Stream strm = null;
 
             try
             {
-                Stream strm = ftpWebRequest.GetRequestStream();
+                strm = ftpWebRequest.GetRequestStream();
                 // Read from the file stream 2kb at a time
                 
                 int contentLen = fs.Read(buff, 0, buffLength);
@@ -365,12 +366,14 @@ namespace MelvaVik
             }
             finally
             {
-                // The file is closed again here so it is released on failure as well; the second
-                // close after success is caught and ignored.
+                // The file and the request stream are closed again here so they are released on
+                // failure as well; the second close after success is caught and ignored.
                 try
                 {
                     fs.Close();
                     fs.Dispose();
+                    if (strm != null)
+                        strm.Close();
                 }
                 catch (Exception)
                 {
