@@ -55,10 +55,10 @@ namespace MelvaVik
                     case Process.ExportKML:
                         // Seconds to milliseconds, for example 20 becomes 20000 for Thread.Sleep.
                         timeoutExport = timeout *1000;
-                        Thread exportKMl = new Thread(ExportKML);
-                        keepProcessExportKml = exportKMl ;
-                        exportKMl.Start();
-                        runningProcesses.Add(Process.ExportKML, exportKMl);
+                        Thread exportKml = new Thread(ExportKML);
+                        keepProcessExportKml = exportKml ;
+                        exportKml.Start();
+                        runningProcesses.Add(Process.ExportKML, exportKml);
                         
                         ret = true;
                         break;

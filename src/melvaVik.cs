@@ -213,7 +213,7 @@ namespace MelvaVik
                         SetBtnStopExportKml(true);
                         // Buttons and icon change only after start succeeds, so a refused start
                         // leaves the UI showing "stopped".
-                        SetExportKmlRunnig();
+                        SetExportKmlRunning();
                     }
                 }
                 catch (Exception ex)
@@ -245,11 +245,11 @@ namespace MelvaVik
                 btnStopExportKML.Enabled = status;
         }
 
-        private delegate void SetExportKmlRunnigDelegate();
-        private void SetExportKmlRunnig()
+        private delegate void SetExportKmlRunningDelegate();
+        private void SetExportKmlRunning()
         {
             if (pictureBox1.InvokeRequired)
-                pictureBox1.Invoke(new SetExportKmlRunnigDelegate(SetExportKmlRunnig));
+                pictureBox1.Invoke(new SetExportKmlRunningDelegate(SetExportKmlRunning));
                                     
             else
                 pictureBox1.Image = Resources.ADisputar ;
@@ -276,7 +276,7 @@ namespace MelvaVik
         {
             // Stop waits up to 5 seconds on the export thread, so it runs off the UI thread to
             // keep the window responsive.
-            Thread starting = new Thread(delegate()
+            Thread stopping = new Thread(delegate()
             {
                 try
                 {
@@ -293,7 +293,7 @@ namespace MelvaVik
                     MessageBox.Show(ex.Message);
                 }
             });
-            starting.Start();
+            stopping.Start();
         }
 
         private void melvaVik_FormClosing(object sender, FormClosingEventArgs e)
